@@ -1,0 +1,51 @@
+using System;
+using Agilent.B1500.Instrumentation.Models.TelbeTo.Functions;
+using Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives;
+using Instrument;
+
+namespace Example
+{
+	/// <summary>
+	/// Connects to the frames given as host:port arguments, or starts the simulated analyzer
+	/// in-process when none are given, and runs each job once.
+	/// </summary>
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			Analyzer analyzer = null;
+			string[] addresses = args;
+			if (addresses.Length == 0)
+			{
+				AnalyzerOptions options = new AnalyzerOptions();
+				options.Frames = 2;
+				options.Modules = "1:MPSMU,2:MPSMU,101:HPSMU";
+				analyzer = new Analyzer(options);
+				analyzer.Start();
+				addresses = analyzer.Addresses;
+				Console.WriteLine("Started the simulated analyzer at " + string.Join(" ", addresses));
+			}
+			try
+			{
+				using (SetupContext context = new SetupContext(addresses))
+				{
+					Setup.GlobalContext = context;
+					foreach (ChannelUnit unit in context.Configuration.GetChannelUnits())
+					{
+						Console.WriteLine("Slot " + unit.Slot + ": " + unit + " " + unit.Model + " " + unit.Revision);
+					}
+
+					MainFrameDiagnosis frames = new MainFrameDiagnosis(context.Cuios);
+					frames.TriggerIO.Diagnose();
+					Console.WriteLine("Trigger I/O test: " + frames.TriggerIO.Result + ", ROM revision of frame 1: " + frames.GetRomRevision(1));
+					frames.Dispose();
+				}
+			}
+			finally
+			{
+				if (analyzer != null) analyzer.Dispose();
+			}
+			return 0;
+		}
+	}
+}
