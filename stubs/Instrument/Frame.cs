@@ -487,6 +487,7 @@ namespace Instrument
                     if (range.Length > 2) throw new BadValue();
                     int first = Integer(range[0], 0);
                     int last = range.Length == 2 ? Integer(range[1], first) : first;
+                    if (last - first > 100) throw new BadValue();
                     for (int n = first; n <= last; n++) list.Add(n);
                 }
                 head = args.Substring(0, at).Trim();
