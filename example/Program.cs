@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Functions;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives;
 using Instrument;
@@ -20,6 +21,7 @@ namespace Example
 				AnalyzerOptions options = new AnalyzerOptions();
 				options.Frames = 2;
 				options.Modules = "1:MPSMU,2:MPSMU,101:HPSMU";
+				options.TestMilliseconds = 20;
 				analyzer = new Analyzer(options);
 				analyzer.Start();
 				addresses = analyzer.Addresses;
@@ -39,6 +41,33 @@ namespace Example
 					frames.TriggerIO.Diagnose();
 					Console.WriteLine("Trigger I/O test: " + frames.TriggerIO.Result + ", ROM revision of frame 1: " + frames.GetRomRevision(1));
 					frames.Dispose();
+
+					using (UnitDiagnosis diagnosis = new UnitDiagnosis(context))
+					{
+						diagnosis.Diagnose();
+						do diagnosis.StateChanged.WaitOne(); while (diagnosis.Diagnosing);
+						// The worker leaves just after its last signal; QueryLastResults refuses until then.
+						while (!diagnosis.QueryLastResults()) Thread.Sleep(10);
+						diagnosis.ThrowRuntimeException();
+						for (int i = 0; i < diagnosis.Count; i++)
+						{
+							UnitDiagnosisItem item = (UnitDiagnosisItem)diagnosis[i];
+							Console.WriteLine("Self-test of " + item.Target + " (" + item.Model + " " + item.Revision + "): " + item.Result + " " + item.Notes);
+						}
+					}
+
+					using (Calibration calibration = new Calibration(context))
+					{
+						calibration.Calibrate();
+						do calibration.StateChanged.WaitOne(); while (calibration.Calibrating);
+						Thread.Sleep(100); // let the worker leave: Dispose cannot abort it
+						calibration.ThrowRuntimeException();
+						for (int i = 0; i < calibration.Count; i++)
+						{
+							CalibrationItem item = (CalibrationItem)calibration[i];
+							Console.WriteLine("Calibration of " + item.Target + ": " + item.Result + " " + item.Notes);
+						}
+					}
 				}
 			}
 			finally
