@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Threading;
+using Agilent.B1500.Library.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Functions;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives;
 using Instrument;
@@ -55,6 +57,26 @@ namespace Example
 							Console.WriteLine("Self-test of " + item.Target + " (" + item.Model + " " + item.Revision + "): " + item.Result + " " + item.Notes);
 						}
 					}
+
+					// Standby channels: SMU1 held at 5 V, SMU101 at 1 mA between measurements.
+					PrivateProfile.Folder = Path.Combine(Path.GetTempPath(), "TelbeTo.Example");
+					StandbyChannelControl standby = StandbyChannelManager.Control;
+					for (int i = 0; i < standby.Definition.Count; i++)
+					{
+						StandbyChannelAssignment entry = standby.Definition[i];
+						if (entry.Unit.Name == "SMU1" || entry.Unit.Name == "SMU101")
+						{
+							bool volts = entry.Unit.Name == "SMU1";
+							entry.Standby = true;
+							entry.Mode = volts ? StandbyChannelAssignment.OpMode.V : StandbyChannelAssignment.OpMode.I;
+							entry.Bias = volts ? 5.0 : 0.001;
+							entry.Compliance = volts ? 0.01 : 10.0;
+						}
+					}
+					standby.StandbyOn();
+					Console.WriteLine("Standby: " + standby.State);
+					StandbyChannelManager.Terminate();
+					Console.WriteLine("Standby: " + standby.State + ", list saved in " + PrivateProfile.Folder);
 
 					using (Calibration calibration = new Calibration(context))
 					{

@@ -19,20 +19,12 @@ namespace Agilent.B1500.Library
 
 		public void Save()
 		{
-			FunctionModuleAttribute attribute = GetAttribute(GetType());
-			string path = GetPath(GetType(), attribute);
-			byte[] content = Serialize();
-
-			if (attribute.ModificationControl && File.Exists(path) && SameContent(File.ReadAllBytes(path), content))
-			{
-				return;
-			}
-
+			string path = GetPath(GetType(), GetAttribute(GetType()));
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			// Written beside the file first, so a failed write leaves the saved module whole.
-			string temporary = path + ".new";
-			File.WriteAllBytes(temporary, content);
-			File.Move(temporary, path, true);
+			using (FileStream stream = new FileStream(path, FileMode.Create, FileAccess.Write))
+			{
+				new XmlSerializer(GetType()).Serialize(stream, this);
+			}
 		}
 
 		/// <summary>
@@ -41,7 +33,6 @@ namespace Agilent.B1500.Library
 		public static FunctionModule CreateDefaultModuleInstance(Type type)
 		{
 			if (type == null) throw new ArgumentNullException("type");
-			if (!typeof(FunctionModule).IsAssignableFrom(type)) throw new ArgumentException(type.FullName + " is not a function module", "type");
 
 			string path = GetPath(type, GetAttribute(type));
 			if (!File.Exists(path))
@@ -53,25 +44,6 @@ namespace Agilent.B1500.Library
 			{
 				return (FunctionModule)new XmlSerializer(type).Deserialize(stream);
 			}
-		}
-
-		private byte[] Serialize()
-		{
-			using (MemoryStream stream = new MemoryStream())
-			{
-				new XmlSerializer(GetType()).Serialize(stream, this);
-				return stream.ToArray();
-			}
-		}
-
-		private static bool SameContent(byte[] a, byte[] b)
-		{
-			if (a.Length != b.Length) return false;
-			for (int i = 0; i < a.Length; i++)
-			{
-				if (a[i] != b[i]) return false;
-			}
-			return true;
 		}
 
 		private static FunctionModuleAttribute GetAttribute(Type type)

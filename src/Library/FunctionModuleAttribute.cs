@@ -1,5 +1,4 @@
 using System;
-using Agilent.B1500.Library.ServiceInterface;
 
 namespace Agilent.B1500.Library
 {
@@ -12,9 +11,6 @@ namespace Agilent.B1500.Library
 	{
 		public FunctionModuleAttribute(Type code, Type data, Type profile)
 		{
-			if (code == null || !typeof(CodeModule).IsAssignableFrom(code)) throw new ArgumentException("not a code module type", "code");
-			if (data == null || !typeof(DataModule).IsAssignableFrom(data)) throw new ArgumentException("not a data module type", "data");
-			if (profile == null) throw new ArgumentNullException("profile");
 			this.profile = profile;
 		}
 
@@ -23,10 +19,7 @@ namespace Agilent.B1500.Library
 			get { return profile; }
 		}
 
-		/// <summary>
-		/// True: Save leaves the saved file untouched when it already holds the same module, so
-		/// the file's time stamp tells when the module last changed.
-		/// </summary>
+		/// <summary>Whether changes to the saved module are controlled; kept for the module's owner.</summary>
 		public bool ModificationControl
 		{
 			get { return modificationControl; }

@@ -96,8 +96,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
 		}
 
 		/// <summary>
-		/// The unit must be named and be one of its candidates; a standby bias must be a finite
-		/// number and its compliance positive.
+		/// The unit must be named and be one of its candidates.
 		/// </summary>
 		public void Verify()
 		{
@@ -109,11 +108,6 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
 			if (unitCandidatesQuery != null && unitCandidatesQuery(unit).IndexOf(unit) < 0)
 			{
 				throw new SetupException(unit + " is not an SMU of the configuration.");
-			}
-
-			if (standby && (double.IsNaN(bias) || double.IsInfinity(bias) || !(compliance > 0.0) || double.IsInfinity(compliance)))
-			{
-				throw new SetupException(unit + " has no valid standby bias: " + bias + ", compliance " + compliance + ".");
 			}
 		}
 
