@@ -26,6 +26,7 @@ namespace Instrument
         private readonly List<string> log = new List<string>();
         private readonly Queue<string> errors = new Queue<string>();
         private uint data;
+        private double waitOffset;
         private bool highVoltageLamp;
         private bool online = true;
         private long origin = Stopwatch.GetTimestamp();
@@ -253,6 +254,7 @@ namespace Instrument
                 list = null;
             }
             long now = Stopwatch.GetTimestamp();
+            for (int n = 1; n <= 10; n++) if (channels[n] != null) channels[n].Settle(now);
             SimChannel ch;
             switch (header)
             {
@@ -276,6 +278,7 @@ namespace Instrument
                         for (int t = 1; t <= 10; t++) functions[t] = "TINP";
                         data = 0;
                     });
+                    waitOffset = 0;
                     return null;
                 case "*STB?":
                     return errors.Count > 0 ? "4" : "0";
@@ -287,6 +290,9 @@ namespace Instrument
                     return errors.Count > 0 ? errors.Dequeue() : "0,\"No error\"";
                 case "SYST:HVL":
                     highVoltageLamp = OnOff(One(values));
+                    return null;
+                case "SYST:WAIT:OFFS":
+                    waitOffset = AtLeast(One(values), 0);
                     return null;
                 case "SYST:TIME:TIM:COUN:RES":
                     origin = now;
@@ -385,6 +391,9 @@ namespace Instrument
                 case "SENS:TOUT:STAT":
                     Each(list, delegate (SimChannel c) { c.senseTriggerOutput = OnOff(One(values)); });
                     return null;
+                case "SENS:CURR:RANG":
+                    Each(list, delegate (SimChannel c) { c.currRange = Math.Abs(Limit(One(values), c.CurrentLimit)); if (c.currRange == 0) throw new BadValue(); });
+                    return null;
                 case "SENS:CURR:APER":
                     Each(list, delegate (SimChannel c) { c.aperture = AtLeast(One(values), double.Epsilon); });
                     return null;
@@ -394,7 +403,7 @@ namespace Instrument
                     for (int t = 1; t <= 10; t++) anyTriggerInput |= IsTriggerInput(t);
                     Each(list, delegate (SimChannel c)
                     {
-                        c.Arm();
+                        c.Arm(waitOffset);
                         if (c.tranArmInternal || c.acqArmInternal || !anyTriggerInput) Begin(c, now, "INIT");
                     });
                     return null;

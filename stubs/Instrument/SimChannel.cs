@@ -27,7 +27,7 @@ namespace Instrument
         internal double voltStart, voltStop, currStart, currStop;
         internal int voltPoints, currPoints;
         internal double[] voltList, currList;
-        internal double pulseWidth, pulseDelay, aperture, period;
+        internal double pulseWidth, pulseDelay, aperture, currRange, period;
         internal int count;
         internal bool tranArmInternal, acqArmInternal, sourceTriggerOutput, senseTriggerOutput;
         private string startedBy = "";
@@ -50,7 +50,7 @@ namespace Instrument
         public string Model { get { return model; } }
         public bool Output { get { lock (sync) return output; } }
         public string Mode { get { lock (sync) return mode; } }
-        public double Level { get { lock (sync) return mode == "VOLT" ? voltLevel : currLevel; } }
+        public double Level { get { lock (sync) { Settle(Stopwatch.GetTimestamp()); return mode == "VOLT" ? voltLevel : currLevel; } } }
         public double Compliance { get { lock (sync) return mode == "VOLT" ? currCompliance : voltCompliance; } }
         public string SourceMode { get { lock (sync) return sourceMode; } }
         public string Shape { get { lock (sync) return shape; } }
@@ -78,6 +78,7 @@ namespace Instrument
             pulseWidth = 0.0001;
             pulseDelay = 0;
             aperture = 0.0001;
+            currRange = CurrentLimit;
             period = 0.001;
             count = 1;
             tranArmInternal = acqArmInternal = false;
@@ -85,13 +86,15 @@ namespace Instrument
             Abort(now);
         }
 
-        /// <summary>:INIT: a new run with the present settings, waiting until Begin; the output goes on.</summary>
-        internal void Arm()
+        /// <summary>:INIT: a new run with the present settings, waiting until Begin; the output goes on. The frame's
+        /// wait offset (s) comes before every point.</summary>
+        internal void Arm(double offset)
         {
             bool volt = mode == "VOLT";
             run = new Run();
             run.Count = count;
             run.Period = period;
+            run.Offset = offset;
             run.Volt = volt;
             run.SourceMode = sourceMode;
             run.Level = volt ? voltLevel : currLevel;
@@ -132,12 +135,24 @@ namespace Instrument
             }
         }
 
+        /// <summary>Once the run's last point is measured, the DC level becomes that point's source value.</summary>
+        internal void Settle(long now)
+        {
+            if (run == null || run.Waiting || run.Settled) return;
+            int last = run.Count - 1;
+            double at = run.At(last);
+            if (Seconds(now - run.StartTicks) < at || (run.Aborted && Seconds(run.AbortTicks - run.StartTicks) < at)) return;
+            run.Settled = true;
+            if (run.Volt) voltLevel = run.Value(last);
+            else currLevel = run.Value(last);
+        }
+
         /// <summary>:FETC:POIN? k -> "V,I,T", "NONE" or "END".</summary>
         internal string Fetch(int k, long now, long origin)
         {
             if (run == null || k >= run.Count) return "END";
             if (run.Waiting) return run.Aborted ? "END" : "NONE";
-            double at = k * run.Period;
+            double at = run.At(k);
             if (run.Aborted && Seconds(run.AbortTicks - run.StartTicks) < at) return "END";
             if (Seconds(now - run.StartTicks) < at) return "NONE";
             double value = run.Value(k);
@@ -173,13 +188,19 @@ namespace Instrument
 
         private class Run
         {
-            public bool Waiting = true, Aborted;
+            public bool Waiting = true, Aborted, Settled;
             public long StartTicks, AbortTicks;
             public int Count, Points;
-            public double Period, Level, Start, Stop, Compliance, Width;
+            public double Period, Offset, Level, Start, Stop, Compliance, Width;
             public bool Volt, Pulsed;
             public string SourceMode;
             public double[] List;
+
+            /// <summary>Seconds from the start to point k.</summary>
+            public double At(int k)
+            {
+                return k * Period + (k + 1) * Offset;
+            }
 
             public double Value(int k)
             {

@@ -21,4 +21,39 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
 		{
 		}
 	}
+	/// <summary>
+	/// Two data of a measurement have the same name.
+	/// </summary>
+	public class DuplicateDataNameException : SetupException
+	{
+		public DuplicateDataNameException(string name) : base("Datum named twice: " + name)
+		{
+		}
+	}
+
+	/// <summary>
+	/// The pulse width lies outside the range from Min to Max seconds that the pulsed outputs allow.
+	/// </summary>
+	public class SmuPulseWidthOutOfRangeException : SetupException
+	{
+		public SmuPulseWidthOutOfRangeException(double min, double max)
+			: base("Pulse width must lie from " + min + " s to " + max + " s")
+		{
+			this.min = min;
+			this.max = max;
+		}
+
+		public double Min
+		{
+			get { return min; }
+		}
+
+		public double Max
+		{
+			get { return max; }
+		}
+
+		private double min;
+		private double max;
+	}
 }

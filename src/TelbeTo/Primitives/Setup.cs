@@ -134,6 +134,17 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 			context.Cuios.FlushAllQueues();
 		}
 
+		/// <summary>Writes the command for the channel to its frame, e.g. ":TRIG:COUN 11,(@1)".</summary>
+		protected void WriteTo(Channel channel, string header, string parameters)
+		{
+			context.Cuios[channel.FrameIndex].Write(new ChannelCommand(header, parameters, channel));
+		}
+
+		protected void WriteTo(ChannelCollection channels, string header, string parameters)
+		{
+			foreach (Channel channel in channels) WriteTo(channel, header, parameters);
+		}
+
 		private static string ComposeErrorNote(int code, string message)
 		{
 			return "(" + code + ") " + message + "; ";
