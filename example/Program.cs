@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using Agilent.B1500.DataModels;
 using Agilent.B1500.Library.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Functions;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives;
@@ -78,6 +79,17 @@ namespace Example
 					StandbyChannelManager.Terminate();
 					Console.WriteLine("Standby: " + standby.State + ", list saved in " + PrivateProfile.Folder);
 
+					// I/V sweep: SMU1 from 0 to 1 V in 11 points, SMU2 held at 0 V.
+					IvSweepSetupFunction sweep = new IvSweepSetupFunction(context);
+					sweep.Sweep.Primary.Unit = new SmuDescriptor("SMU1");
+					sweep.Sweep.Primary.Sweep.Stop.Value = 1.0;
+					sweep.Sweep.Primary.Sweep.Points = 11;
+					sweep.Sweep.Primary.Sweep.Compliance.Value = 0.1;
+					sweep.Bias.Sequence.Add(new SmuIvBiasSetup(context, new SmuDescriptor("SMU2")));
+					sweep.SetDataSinker(PrintRow);
+					Console.WriteLine("I/V sweep: " + Names(sweep.GetData()));
+					sweep.Invoke();
+
 					using (Calibration calibration = new Calibration(context))
 					{
 						calibration.Calibrate();
@@ -96,6 +108,22 @@ namespace Example
 			{
 				if (analyzer != null) analyzer.Dispose();
 			}
+			return 0;
+		}
+
+		private static string Names(DatumDescriptorSet data)
+		{
+			string names = string.Empty;
+			for (int i = 0; i < data.Count; i++) names += (i == 0 ? "" : ", ") + data[i].Name;
+			return names;
+		}
+
+		private static int PrintRow(IQualifiedDouble[] row)
+		{
+			if (row == null) return 0;
+			string values = string.Empty;
+			for (int i = 0; i < row.Length; i++) values += (i == 0 ? "  " : ", ") + row[i].Value.ToString("G4");
+			Console.WriteLine(values);
 			return 0;
 		}
 	}
