@@ -15,7 +15,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 	public class ChannelDataReader : IChannelDataReader
 	{
 		/// <param name="selection">The data asked for; the columns follow its order.</param>
-		/// <param name="waiting">False: Read returns -2 at once while the point is still to come.</param>
+		/// <param name="waiting">False: Read returns -2 after a millisecond while the point is still to come.</param>
 		public ChannelDataReader(ISetupContext context, DatumDescriptorSet selection, bool waiting)
 		{
 			this.context = context;
@@ -66,9 +66,12 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 						return -1;
 					}
 					if (reply != "NONE") readings[column.Channel] = reading = reply.Split(',');
-					else if (!waiting) return -2;
-					else if (DateTime.UtcNow > deadline) throw new TimeoutException("Point " + point + " of channel " + column.Channel + " did not come within " + timeout + " ms");
-					else Thread.Sleep(1);
+					else if (DateTime.UtcNow > deadline && waiting) throw new TimeoutException("Point " + point + " of channel " + column.Channel + " did not come within " + timeout + " ms");
+					else
+					{
+						Thread.Sleep(1);
+						if (!waiting) return -2;
+					}
 				}
 				double value = column.Quantity == 'N' ? point + 1 : double.Parse(reading["VIT".IndexOf(column.Quantity)], CultureInfo.InvariantCulture);
 				buffer[offset + i] = new QualifiedDouble(value);
