@@ -56,4 +56,16 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
 		private double min;
 		private double max;
 	}
+
+	/// <summary>
+	/// An I/V-t sampling has nothing to sample: no bias entry in use, or no SMU among the data it
+	/// measures.
+	/// </summary>
+	public class IvtSamplingMonitoringException : SetupException
+	{
+		public IvtSamplingMonitoringException()
+			: base("I/V-t sampling needs a bias entry in use and the V or I of an SMU among the selected data")
+		{
+		}
+	}
 }

@@ -39,7 +39,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 			WriteTo(sequence.GetMonitoredChannels(), ":TRIG:COUN", count.ToString());
 		}
 
-		public IChannelDataReader SelectData(DatumDescriptorSet selection)
+		public virtual IChannelDataReader SelectData(DatumDescriptorSet selection)
 		{
 			sequence.Select(Context, selection);
 			reader = new ChannelDataReader(Context, selection, waiting);

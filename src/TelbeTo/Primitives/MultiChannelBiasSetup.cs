@@ -96,6 +96,12 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 			cuio.FlushQueue();
 		}
 
+		/// <summary>Gives the runs of the entries in use the sampling's count and interval.</summary>
+		public void ApplyTriggerForSampling(SmuSamplingSetup sampling)
+		{
+			sampling.ApplyTriggerTo(CollectChannels());
+		}
+
 		public IChannelDataReader SelectData(DatumDescriptorSet selection)
 		{
 			reader = new ChannelDataReader(Context, selection, true);
