@@ -142,6 +142,11 @@ namespace Instrument
                 {
                     return;
                 }
+                catch (InvalidOperationException)
+                {
+                    // The listener was stopped before the thread got here.
+                    return;
+                }
                 c.NoDelay = true;
                 TcpClient old;
                 lock (sync)
@@ -190,6 +195,10 @@ namespace Instrument
             }
             catch (SocketException)
             {
+            }
+            catch (InvalidOperationException)
+            {
+                // Closed by a newer connection before it was served.
             }
             finally
             {
