@@ -90,6 +90,17 @@ namespace Example
 					Console.WriteLine("I/V sweep: " + Names(sweep.GetData()));
 					sweep.Invoke();
 
+					// I/V-t sampling: SMU1 held at 1 V, 10 samples 1 ms apart.
+					IvtSamplingSetupFunction sampling = new IvtSamplingSetupFunction(context);
+					SmuIvBiasSetup held = new SmuIvBiasSetup(context, new SmuDescriptor("SMU1"));
+					held.Bias.Source.Value = 1.0;
+					sampling.Bias.Sequence.Add(held);
+					sampling.Sampling.SampleCount = 10;
+					sampling.SelectData(sampling.CollectData());
+					sampling.SetDataSinker(PrintRow);
+					Console.WriteLine("I/V-t sampling: " + Names(sampling.GetData()));
+					sampling.Invoke();
+
 					using (Calibration calibration = new Calibration(context))
 					{
 						calibration.Calibrate();
