@@ -56,4 +56,58 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
 		private double min;
 		private double max;
 	}
+
+	/// <summary>
+	/// The width of a voltage pulse lies outside the range from Min to Max seconds that the pulsed
+	/// outputs allow.
+	/// </summary>
+	public class SmuVPulseWidthOutOfRangeException : SetupException
+	{
+		public SmuVPulseWidthOutOfRangeException(double min, double max)
+			: base("Voltage pulse width must lie from " + min + " s to " + max + " s")
+		{
+			this.min = min;
+			this.max = max;
+		}
+
+		public double Min
+		{
+			get { return min; }
+		}
+
+		public double Max
+		{
+			get { return max; }
+		}
+
+		private double min;
+		private double max;
+	}
+
+	/// <summary>
+	/// The width of a current pulse lies outside the range from Min to Max seconds that the pulsed
+	/// outputs allow.
+	/// </summary>
+	public class SmuIPulseWidthOutOfRangeException : SetupException
+	{
+		public SmuIPulseWidthOutOfRangeException(double min, double max)
+			: base("Current pulse width must lie from " + min + " s to " + max + " s")
+		{
+			this.min = min;
+			this.max = max;
+		}
+
+		public double Min
+		{
+			get { return min; }
+		}
+
+		public double Max
+		{
+			get { return max; }
+		}
+
+		private double min;
+		private double max;
+	}
 }

@@ -1,5 +1,6 @@
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives;
+using Agilent.B1500.ObjectModels;
 
 namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Intrinsics
 {
@@ -11,6 +12,15 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Intrinsics
 		public static void Inspect(ISetupContext context, AdcSetup.HighSpeedAdc adc, SmuIvPulseSetup pulse)
 		{
 			Inspect(adc, pulse.Pulse.Duration.Value);
+		}
+
+		/// <summary>Checks the aperture against the width of every pulsed SMU.</summary>
+		public static void Inspect(ISetupContext context, AdcSetup.HighSpeedAdc adc, MultiChannelIvPulseSetup pulse)
+		{
+			foreach (SmuIvPulseChannelSetup channel in pulse.Sequence)
+			{
+				if (channel.Effective != SmuIvPulseChannelSetup.SetupSwitch.Disabled) Inspect(adc, channel.Pulse.Duration.Value);
+			}
 		}
 
 		/// <summary>Throws SetupException when the aperture is longer than the width (s).</summary>
