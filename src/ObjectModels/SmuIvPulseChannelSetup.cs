@@ -39,17 +39,6 @@ namespace Agilent.B1500.ObjectModels
 			get { return pulse; }
 		}
 
-		/// <summary>The unit's channel; SetupException when the context has no such SMU.</summary>
-		public Channel Channel
-		{
-			get
-			{
-				Smu smu = MapInCtxt(unit);
-				if (smu == null) throw new SetupException(unit + " is not configured");
-				return smu.Channel;
-			}
-		}
-
 		public object Clone()
 		{
 			SmuIvPulseChannelSetup copy = (SmuIvPulseChannelSetup)MemberwiseClone();
@@ -90,6 +79,17 @@ namespace Agilent.B1500.ObjectModels
 
 			private QualifiedDouble duration;
 			private QualifiedDouble delay;
+		}
+
+		/// <summary>The unit's channel; SetupException when the context has no such SMU.</summary>
+		private Channel Channel
+		{
+			get
+			{
+				Smu smu = MapInCtxt(unit);
+				if (smu == null) throw new SetupException(unit + " is not configured");
+				return smu.Channel;
+			}
 		}
 
 		private SmuDescriptor unit;

@@ -130,6 +130,25 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 			ApplyTriggerCount(points);
 		}
 
+		/// <summary>Writes the values that a source in LIST mode puts out, one per point.</summary>
+		protected void WriteList(double[] values)
+		{
+			string[] texts = Array.ConvertAll(values, delegate (double value) { return ScpiCommand.Format(value); });
+			WriteTo(Channel, ":SOUR:LIST:" + Quantity, string.Join(",", texts));
+		}
+
+		/// <summary>Clamps each value to the unit's limit for the quantity; nothing for an unknown unit.</summary>
+		protected void Confine(double[] values, bool voltage)
+		{
+			QualifiedDouble value = new QualifiedDouble(0.0);
+			for (int j = 0; j < values.Length; j++)
+			{
+				value.Value = values[j];
+				Confine(value, voltage);
+				values[j] = value.Value;
+			}
+		}
+
 		private string Quantity
 		{
 			get { return Volt ? "VOLT" : "CURR"; }
