@@ -21,6 +21,7 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
 		{
 		}
 	}
+
 	/// <summary>
 	/// Two data of a measurement have the same name.
 	/// </summary>
@@ -36,8 +37,12 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
 	/// </summary>
 	public class SmuPulseWidthOutOfRangeException : SetupException
 	{
-		public SmuPulseWidthOutOfRangeException(double min, double max)
-			: base("Pulse width must lie from " + min + " s to " + max + " s")
+		public SmuPulseWidthOutOfRangeException(double min, double max) : this("Pulse", min, max)
+		{
+		}
+
+		protected SmuPulseWidthOutOfRangeException(string pulse, double min, double max)
+			: base(pulse + " width must lie from " + min + " s to " + max + " s")
 		{
 			this.min = min;
 			this.max = max;
@@ -55,6 +60,26 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
 
 		private double min;
 		private double max;
+	}
+
+	/// <summary>
+	/// The width of a voltage pulse lies outside the range from Min to Max seconds.
+	/// </summary>
+	public class SmuVPulseWidthOutOfRangeException : SmuPulseWidthOutOfRangeException
+	{
+		public SmuVPulseWidthOutOfRangeException(double min, double max) : base("Voltage pulse", min, max)
+		{
+		}
+	}
+
+	/// <summary>
+	/// The width of a current pulse lies outside the range from Min to Max seconds.
+	/// </summary>
+	public class SmuIPulseWidthOutOfRangeException : SmuPulseWidthOutOfRangeException
+	{
+		public SmuIPulseWidthOutOfRangeException(double min, double max) : base("Current pulse", min, max)
+		{
+		}
 	}
 
 	/// <summary>
