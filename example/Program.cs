@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using Agilent.B1500.DataModels;
+using Agilent.B1500.Details;
 using Agilent.B1500.Library.ServiceInterface;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Functions;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives;
@@ -89,6 +90,16 @@ namespace Example
 					sweep.SetDataSinker(PrintRow);
 					Console.WriteLine("I/V sweep: " + Names(sweep.GetData()));
 					sweep.Invoke();
+
+					// I/V list sweep: SMU1 puts out 0, 0.5, 2 and 1 V, one value per point.
+					IvListSweepSetupFunction list = new IvListSweepSetupFunction(context);
+					SmuIvListSweepSetup listed = list.Sweep.Primary.Sequence[0];
+					double[] values = { 0, 0.5, 2, 1 };
+					listed.Sweep.Sources.Depth = values.Length;
+					values.CopyTo(listed.Sweep.Sources[0], 0);
+					list.SetDataSinker(PrintRow);
+					Console.WriteLine("I/V list sweep: " + Names(list.GetData()));
+					list.Invoke();
 
 					// I/V-t sampling: SMU1 held at 1 V, 10 samples 1 ms apart.
 					IvtSamplingSetupFunction sampling = new IvtSamplingSetupFunction(context);
