@@ -1,6 +1,7 @@
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
+using Agilent.B1500.ObjectModels;
 
 namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 {
@@ -47,6 +48,15 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 			ChannelCollection channels = bias.CollectChannels();
 			foreach (Channel channel in monitor.Sequence.GetMonitoredChannels()) channels.Add(channel);
 			double period = monitor.Mode == IvSweepMonitorSetup.Modes.Monitor ? step.Value : pulse.Pulse.Period.Value;
+			InternalTrigger.Arm(Context, channels, period);
+		}
+
+		/// <summary>Arms the bias and monitored channels of a multi-channel sweep: the step apart in Sampling, the pulse period in ADC.</summary>
+		public void ApplyTo(MultiChannelBiasSetup bias, MultiChannelIvSweepMonitorSetup monitor, MultiChannelIvPulseSetup pulse, AdcSetup adc)
+		{
+			ChannelCollection channels = bias.CollectChannels();
+			foreach (Channel channel in monitor.Sequence.GetMonitoredChannels()) channels.Add(channel);
+			double period = monitor.Mode == MultiChannelIvSweepMonitorSetup.Modes.Sampling ? step.Value : pulse.Period.Value;
 			InternalTrigger.Arm(Context, channels, period);
 		}
 

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
+using Agilent.B1500.Instrumentation.Models.TelbeTo.Functions;
+using Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives;
+using Agilent.B1500.ObjectModels;
+using Xunit;
+
+namespace TelbeTo.Tests
+{
+	public class MultiChannelIvSweepTests
+	{
+		[Fact]
+		public void Smu1AndSmu2SweepTogether()
+		{
+			using (Bench bench = Bench.Start(1, "1:MPSMU,2:MPSMU"))
+			{
+				MultiChannelIvSweepSetupFunction f = new MultiChannelIvSweepSetupFunction(bench.Context);
+				f.Sweep.Primary.SampleCount = 5;
+				f.Sweep.Primary.Sequence[0].Sweep.Stop.Value = 1;
+				SmuIvSweepRangeSetup smu2 = new SmuIvSweepRangeSetup(bench.Context, new SmuDescriptor("SMU2"));
+				smu2.Sweep.Stop.Value = 2;
+				f.Sweep.Primary.Sequence.Add(smu2);
+				List<double[]> rows = Sink(f);
+
+				Assert.True(f.Invoke());
+				Assert.Equal(6, rows.Count);
+				Assert.Null(rows[5]);
+				for (int k = 0; k < 5; k++)
+				{
+					Assert.Equal(k * 0.25, rows[k][0], 12);
+					Assert.Equal(k * 0.25 / 1000.0, rows[k][1], 12);
+					Assert.Equal(k * 0.5, rows[k][2], 12);
+					Assert.Equal(k * 0.5 / 1000.0, rows[k][3], 12);
+				}
+				DatumDescriptorSet data = f.GetData();
+				Assert.Equal("V2", data[2].Name);
+				Assert.Equal("I2", data[3].Name);
+			}
+		}
+
+		[Fact]
+		public void PulsedCurrentSweepWiderThanItsPowerAllowsThrows()
+		{
+			using (Bench bench = Bench.Start(1, "1:MPSMU,2:MPSMU"))
+			{
+				MultiChannelIvSweepSetupFunction f = new MultiChannelIvSweepSetupFunction(bench.Context);
+				SmuIvSweepRangeSetup smu1 = f.Sweep.Primary.Sequence[0];
+				smu1.Effective = SmuIvSweepRangeSetup.SetupSwitch.Enabled;
+				smu1.Sweep.Stop.Value = 0.1;
+				smu1.Sweep.Compliance.Value = 100;
+				smu1.Sweep.MultiChannelPulsed = true;
+				SmuIvPulseChannelSetup pulse = new SmuIvPulseChannelSetup(bench.Context, new SmuDescriptor("SMU1"));
+				pulse.Effective = SmuIvPulseChannelSetup.SetupSwitch.I;
+				pulse.Pulse.Duration.Value = 1e-3;
+				f.Pulse.Sequence.Add(pulse);
+				List<double[]> rows = Sink(f);
+
+				SmuIPulseWidthOutOfRangeException e = Assert.Throws<SmuIPulseWidthOutOfRangeException>(() => f.Invoke());
+				Assert.Equal(0.025 * f.Pulse.Period.Value, e.Max, 12);
+				Assert.Equal(0, bench.Analyzer.Frames[0][1].Runs);
+				Assert.Null(Assert.Single(rows));
+			}
+		}
+
+		/// <summary>Copies of the rows the function sinks; null where the data ended.</summary>
+		private static List<double[]> Sink(MultiChannelIvSweepSetupFunction f)
+		{
+			List<double[]> rows = new List<double[]>();
+			f.SetDataSinker(delegate (IQualifiedDouble[] row)
+			{
+				rows.Add(row == null ? null : Array.ConvertAll(row, delegate (IQualifiedDouble q) { return q.Value; }));
+				return 0;
+			});
+			return rows;
+		}
+	}
+}
