@@ -40,24 +40,28 @@ namespace TelbeTo.Tests
 			}
 		}
 
-		[Fact]
-		public void PulsedCurrentSweepWiderThanItsPowerAllowsThrows()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void PulsedSweepWiderThanItsPowerAllowsThrowsByTheSourceMode(bool current)
 		{
 			using (Bench bench = Bench.Start(1, "1:MPSMU,2:MPSMU"))
 			{
 				MultiChannelIvSweepSetupFunction f = new MultiChannelIvSweepSetupFunction(bench.Context);
 				SmuIvSweepRangeSetup smu1 = f.Sweep.Primary.Sequence[0];
-				smu1.Effective = SmuIvSweepRangeSetup.SetupSwitch.Enabled;
-				smu1.Sweep.Stop.Value = 0.1;
-				smu1.Sweep.Compliance.Value = 100;
+				// 5 W or more: 0.1 A at 100 V, or 50 V at 0.1 A; a 10 ms period allows 0.25 ms.
+				smu1.Effective = current ? SmuIvSweepRangeSetup.SetupSwitch.Enabled : SmuIvSweepRangeSetup.SetupSwitch.V;
+				smu1.Sweep.Stop.Value = current ? 0.1 : 50;
+				smu1.Sweep.Compliance.Value = current ? 100 : 0.1;
 				smu1.Sweep.MultiChannelPulsed = true;
 				SmuIvPulseChannelSetup pulse = new SmuIvPulseChannelSetup(bench.Context, new SmuDescriptor("SMU1"));
-				pulse.Effective = SmuIvPulseChannelSetup.SetupSwitch.I;
+				pulse.Effective = current ? SmuIvPulseChannelSetup.SetupSwitch.I : SmuIvPulseChannelSetup.SetupSwitch.V;
 				pulse.Pulse.Duration.Value = 1e-3;
 				f.Pulse.Sequence.Add(pulse);
 				List<double[]> rows = Sink(f);
 
-				SmuIPulseWidthOutOfRangeException e = Assert.Throws<SmuIPulseWidthOutOfRangeException>(() => f.Invoke());
+				SmuPulseWidthOutOfRangeException e = Assert.ThrowsAny<SmuPulseWidthOutOfRangeException>(() => f.Invoke());
+				Assert.IsType(current ? typeof(SmuIPulseWidthOutOfRangeException) : typeof(SmuVPulseWidthOutOfRangeException), e);
 				Assert.Equal(0.025 * f.Pulse.Period.Value, e.Max, 12);
 				Assert.Equal(0, bench.Analyzer.Frames[0][1].Runs);
 				Assert.Null(Assert.Single(rows));

@@ -7,13 +7,15 @@ namespace Agilent.B1500.ObjectModels
 {
 	/// <summary>
 	/// The pulse of one SMU: its width (Duration) and its delay from the start of the period, in s.
-	/// Effective names the kind of pulse the SMU puts out: V a voltage pulse, I (Compound) a
-	/// current pulse; Disabled sends nothing.
+	/// Effective names the kind of pulse the SMU puts out: V a voltage pulse, I a current pulse.
 	/// </summary>
 	public class SmuIvPulseChannelSetup : Setup
 	{
-		/// <summary>The source mode of the pulse; Compound means the current source.</summary>
-		public enum SetupSwitch { Disabled, V, I, Compound = I }
+		/// <summary>
+		/// The source mode of the pulse, named after the current source: Compound (switched on) is I,
+		/// Disabled is V.
+		/// </summary>
+		public enum SetupSwitch { V, I, Disabled = V, Compound = I }
 
 		public SmuIvPulseChannelSetup(ISetupContext context, SmuDescriptor unit) : base(context)
 		{
@@ -49,10 +51,9 @@ namespace Agilent.B1500.ObjectModels
 			return copy;
 		}
 
-		/// <summary>Writes the width and the delay to the SMU unless the entry is Disabled.</summary>
+		/// <summary>Writes the width and the delay to the SMU.</summary>
 		public override void SetUp()
 		{
-			if (effective == SetupSwitch.Disabled) return;
 			Channel channel = Channel;
 			WriteTo(channel, ":SOUR:PULS:WIDT", ScpiCommand.Format(pulse.Duration.Value));
 			WriteTo(channel, ":SOUR:PULS:DEL", ScpiCommand.Format(pulse.Delay.Value));

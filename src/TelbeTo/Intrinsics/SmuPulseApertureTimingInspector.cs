@@ -19,7 +19,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Intrinsics
 		{
 			foreach (SmuIvPulseChannelSetup channel in pulse.Sequence)
 			{
-				if (channel.Effective != SmuIvPulseChannelSetup.SetupSwitch.Disabled) Inspect(adc, channel.Pulse.Duration.Value);
+				Inspect(adc, channel.Pulse.Duration.Value);
 			}
 		}
 

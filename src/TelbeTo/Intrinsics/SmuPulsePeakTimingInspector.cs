@@ -19,7 +19,6 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Intrinsics
 			string faller = null;
 			foreach (SmuIvPulseChannelSetup channel in pulse.Sequence)
 			{
-				if (channel.Effective == SmuIvPulseChannelSetup.SetupSwitch.Disabled) continue;
 				if (!(context.Configuration.Map[channel.Unit] is Smu)) throw new SetupException(channel.Unit + " is not configured");
 				double rise = channel.Pulse.Delay.Value;
 				double fall = rise + channel.Pulse.Duration.Value;
