@@ -93,6 +93,15 @@ namespace TelbeTo.Tests
 				Assert.Equal("I3", f.GetData()[1].Name);
 				Assert.Equal(1.0, rows[10][0], 12);
 				Assert.True(double.IsNaN(rows[10][1]));
+
+				// With nothing measurable selected the run still ends after the sweep's points.
+				selection = new DatumDescriptorSet();
+				selection.Add(new DatumDescriptor("I3"));
+				f.SelectData(selection);
+				rows.Clear();
+				Assert.True(f.Invoke());
+				Assert.Equal(12, rows.Count);
+				Assert.True(double.IsNaN(rows[10][0]));
 			}
 		}
 

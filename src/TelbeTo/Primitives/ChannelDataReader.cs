@@ -47,32 +47,57 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 			get { return ended; }
 		}
 
+		/// <summary>
+		/// Makes the reader follow the channel's points even without a column of it, so that it
+		/// ends with the run; with no channel it has ended at once.
+		/// </summary>
+		public void Pace(Channel channel)
+		{
+			paced = true;
+			pace = channel;
+		}
+
 		public int Read(int timeout, IQualifiedDouble[] buffer, int offset)
 		{
-			if (columns.Count == 0) return 0;
+			if (columns.Count == 0 && !paced) return 0;
+			ArrayList channels = new ArrayList();
+			foreach (Column column in columns)
+			{
+				if (!channels.Contains(column.Channel)) channels.Add(column.Channel);
+			}
+			if (channels.Count == 0 && pace != null) channels.Add(pace);
+			if (channels.Count == 0)
+			{
+				ended = true;
+				return -1;
+			}
 			DateTime deadline = DateTime.UtcNow.AddMilliseconds(timeout);
 			Hashtable readings = new Hashtable();
-			for (int i = 0; i < columns.Count; i++)
+			foreach (Channel channel in channels)
 			{
-				Column column = (Column)columns[i];
-				string[] reading = (string[])readings[column.Channel];
+				string[] reading = null;
 				while (reading == null)
 				{
-					IControlUnitIO cuio = context.Cuios[column.Channel.FrameIndex];
-					string reply = cuio.QueryAsString(new ChannelCommand(":FETC:POIN?", point.ToString(CultureInfo.InvariantCulture), column.Channel), timeout).Trim();
+					IControlUnitIO cuio = context.Cuios[channel.FrameIndex];
+					string reply = cuio.QueryAsString(new ChannelCommand(":FETC:POIN?", point.ToString(CultureInfo.InvariantCulture), channel), timeout).Trim();
 					if (reply == "END")
 					{
 						ended = true;
 						return -1;
 					}
-					if (reply != "NONE") readings[column.Channel] = reading = reply.Split(',');
-					else if (DateTime.UtcNow > deadline && waiting) throw new TimeoutException("Point " + point + " of channel " + column.Channel + " did not come within " + timeout + " ms");
+					if (reply != "NONE") readings[channel] = reading = reply.Split(',');
+					else if (DateTime.UtcNow > deadline && waiting) throw new TimeoutException("Point " + point + " of channel " + channel + " did not come within " + timeout + " ms");
 					else
 					{
 						Thread.Sleep(1);
 						if (!waiting) return -2;
 					}
 				}
+			}
+			for (int i = 0; i < columns.Count; i++)
+			{
+				Column column = (Column)columns[i];
+				string[] reading = (string[])readings[column.Channel];
 				double value = column.Quantity == 'N' ? point + 1 : double.Parse(reading["VIT".IndexOf(column.Quantity)], CultureInfo.InvariantCulture);
 				buffer[offset + i] = new QualifiedDouble(value);
 			}
@@ -112,6 +137,8 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 		private bool waiting;
 		private ArrayList columns;
 		private DatumDescriptorSet dscrs;
+		private bool paced;
+		private Channel pace;
 		private volatile bool ended;
 		private int point;
 	}

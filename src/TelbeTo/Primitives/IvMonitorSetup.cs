@@ -44,6 +44,8 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 			sequence.Select(Context, selection);
 			reader = new ChannelDataReader(Context, selection, waiting);
 			ChannelCollection channels = sequence.GetMonitoredChannels();
+			// The monitor ends with the run of its first channel, or at once when nothing is measured.
+			reader.Pace(channels.Count > 0 ? channels[0] : null);
 			if (channels.Count > 0) reader.Offer("Time", channels[0], 'T');
 			return reader;
 		}
