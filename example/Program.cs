@@ -101,6 +101,17 @@ namespace Example
 					Console.WriteLine("I/V list sweep: " + Names(list.GetData()));
 					list.Invoke();
 
+					// Multi-channel I/V sweep: SMU1 from 0 to 1 V and SMU2 from 0 to 2 V together, 5 points.
+					MultiChannelIvSweepSetupFunction multi = new MultiChannelIvSweepSetupFunction(context);
+					multi.Sweep.Primary.SampleCount = 5;
+					multi.Sweep.Primary.Sequence[0].Sweep.Stop.Value = 1.0;
+					SmuIvSweepRangeSetup second = new SmuIvSweepRangeSetup(context, new SmuDescriptor("SMU2"));
+					second.Sweep.Stop.Value = 2.0;
+					multi.Sweep.Primary.Sequence.Add(second);
+					multi.SetDataSinker(PrintRow);
+					Console.WriteLine("Multi-channel I/V sweep: " + Names(multi.GetData()));
+					multi.Invoke();
+
 					// I/V-t sampling: SMU1 held at 1 V, 10 samples 1 ms apart.
 					IvtSamplingSetupFunction sampling = new IvtSamplingSetupFunction(context);
 					SmuIvBiasSetup held = new SmuIvBiasSetup(context, new SmuDescriptor("SMU1"));
