@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.TelbeTo.Functions;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives;
 using Instrument;
 
@@ -25,6 +28,18 @@ namespace TelbeTo.Tests
 			options.Frames = frames;
 			options.Modules = modules;
 			return new Bench(options);
+		}
+
+		/// <summary>Copies of the rows the function sinks; null where the data ended.</summary>
+		public static List<double[]> Sink(MeasurementFunction f)
+		{
+			List<double[]> rows = new List<double[]>();
+			f.SetDataSinker(delegate (IQualifiedDouble[] row)
+			{
+				rows.Add(row == null ? null : Array.ConvertAll(row, delegate (IQualifiedDouble q) { return q.Value; }));
+				return 0;
+			});
+			return rows;
 		}
 
 		public void Dispose()

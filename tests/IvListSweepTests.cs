@@ -20,7 +20,7 @@ namespace TelbeTo.Tests
 				IvListSweepSetupFunction f = new IvListSweepSetupFunction(bench.Context);
 				double[] list = { 0, 0.5, 2, 1 };
 				SetList(f.Sweep.Primary.Sequence[0], list);
-				List<double[]> rows = Sink(f);
+				List<double[]> rows = Bench.Sink(f);
 
 				Assert.True(f.Invoke());
 				Assert.Equal(5, rows.Count);
@@ -63,18 +63,6 @@ namespace TelbeTo.Tests
 		{
 			sweep.Sweep.Sources.Depth = list.Length;
 			list.CopyTo(sweep.Sweep.Sources[0], 0);
-		}
-
-		/// <summary>Copies of the rows the function sinks; null where the data ended.</summary>
-		private static List<double[]> Sink(IvListSweepSetupFunction f)
-		{
-			List<double[]> rows = new List<double[]>();
-			f.SetDataSinker(delegate (IQualifiedDouble[] row)
-			{
-				rows.Add(row == null ? null : Array.ConvertAll(row, delegate (IQualifiedDouble q) { return q.Value; }));
-				return 0;
-			});
-			return rows;
 		}
 	}
 }

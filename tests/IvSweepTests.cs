@@ -24,7 +24,7 @@ namespace TelbeTo.Tests
 				primary.Sweep.Points = 11;
 				primary.Sweep.Compliance.Value = 0.1;
 				f.Bias.Sequence.Add(new SmuIvBiasSetup(bench.Context, new SmuDescriptor("SMU2")));
-				List<double[]> rows = Sink(f);
+				List<double[]> rows = Bench.Sink(f);
 
 				Assert.True(f.Invoke());
 				Assert.Equal(12, rows.Count);
@@ -50,7 +50,7 @@ namespace TelbeTo.Tests
 				IvSweepSetupFunction f = new IvSweepSetupFunction(bench.Context);
 				f.Sweep.Secondary.Effective = SecondaryIvSweepSetup.SetupSwitch.V;
 				f.Sweep.Secondary.Sweep.Count = 3;
-				List<double[]> rows = Sink(f);
+				List<double[]> rows = Bench.Sink(f);
 
 				Assert.True(f.Invoke());
 				Assert.Equal(34, rows.Count);
@@ -68,7 +68,7 @@ namespace TelbeTo.Tests
 				IvSweepSetupFunction f = new IvSweepSetupFunction(bench.Context);
 				f.Sweep.Primary.Sweep.PrimaryPulsed = true;
 				f.Pulse.Pulse.Duration.Value = 2 * f.Pulse.Pulse.Period.Value;
-				List<double[]> rows = Sink(f);
+				List<double[]> rows = Bench.Sink(f);
 
 				SmuPulseWidthOutOfRangeException e = Assert.Throws<SmuPulseWidthOutOfRangeException>(() => f.Invoke());
 				Assert.Equal(f.Pulse.Pulse.Period.Value, e.Max);
@@ -87,7 +87,7 @@ namespace TelbeTo.Tests
 				selection.Add(new DatumDescriptor("I3"));
 				selection.Add(new DatumDescriptor("V1"));
 				f.SelectData(selection);
-				List<double[]> rows = Sink(f);
+				List<double[]> rows = Bench.Sink(f);
 
 				Assert.True(f.Invoke());
 				Assert.Equal("I3", f.GetData()[1].Name);
@@ -103,18 +103,6 @@ namespace TelbeTo.Tests
 				Assert.Equal(12, rows.Count);
 				Assert.True(double.IsNaN(rows[10][0]));
 			}
-		}
-
-		/// <summary>Copies of the rows the function sinks; null where the data ended.</summary>
-		private static List<double[]> Sink(IvSweepSetupFunction f)
-		{
-			List<double[]> rows = new List<double[]>();
-			f.SetDataSinker(delegate (IQualifiedDouble[] row)
-			{
-				rows.Add(row == null ? null : Array.ConvertAll(row, delegate (IQualifiedDouble q) { return q.Value; }));
-				return 0;
-			});
-			return rows;
 		}
 	}
 }

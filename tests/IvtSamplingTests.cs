@@ -17,7 +17,7 @@ namespace TelbeTo.Tests
 			using (Bench bench = Bench.Start(1, "1:MPSMU,2:MPSMU"))
 			{
 				IvtSamplingSetupFunction f = Sampling(bench, 10, "Time", "I1", "Index");
-				List<double[]> rows = Sink(f);
+				List<double[]> rows = Bench.Sink(f);
 
 				Assert.True(f.Invoke());
 				Assert.Equal(11, rows.Count);
@@ -41,7 +41,7 @@ namespace TelbeTo.Tests
 			using (Bench bench = Bench.Start(2, "1:MPSMU,101:MPSMU"))
 			{
 				IvtSamplingSetupFunction f = Sampling(bench, 3, "I101", "I1");
-				List<double[]> rows = Sink(f);
+				List<double[]> rows = Bench.Sink(f);
 
 				Assert.True(f.Invoke());
 				Assert.Equal(4, rows.Count);
@@ -77,18 +77,6 @@ namespace TelbeTo.Tests
 			foreach (string name in names) selection.Add(new DatumDescriptor(name));
 			f.SelectData(selection);
 			return f;
-		}
-
-		/// <summary>Copies of the rows the function sinks; null where the data ended.</summary>
-		private static List<double[]> Sink(IvtSamplingSetupFunction f)
-		{
-			List<double[]> rows = new List<double[]>();
-			f.SetDataSinker(delegate (IQualifiedDouble[] row)
-			{
-				rows.Add(row == null ? null : Array.ConvertAll(row, delegate (IQualifiedDouble q) { return q.Value; }));
-				return 0;
-			});
-			return rows;
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace TelbeTo.Tests
 				SmuIvSweepRangeSetup smu2 = new SmuIvSweepRangeSetup(bench.Context, new SmuDescriptor("SMU2"));
 				smu2.Sweep.Stop.Value = 2;
 				f.Sweep.Primary.Sequence.Add(smu2);
-				List<double[]> rows = Sink(f);
+				List<double[]> rows = Bench.Sink(f);
 
 				Assert.True(f.Invoke());
 				Assert.Equal(6, rows.Count);
@@ -58,7 +58,7 @@ namespace TelbeTo.Tests
 				pulse.Effective = current ? SmuIvPulseChannelSetup.SetupSwitch.I : SmuIvPulseChannelSetup.SetupSwitch.V;
 				pulse.Pulse.Duration.Value = 1e-3;
 				f.Pulse.Sequence.Add(pulse);
-				List<double[]> rows = Sink(f);
+				List<double[]> rows = Bench.Sink(f);
 
 				SmuPulseWidthOutOfRangeException e = Assert.ThrowsAny<SmuPulseWidthOutOfRangeException>(() => f.Invoke());
 				Assert.IsType(current ? typeof(SmuIPulseWidthOutOfRangeException) : typeof(SmuVPulseWidthOutOfRangeException), e);
@@ -66,18 +66,6 @@ namespace TelbeTo.Tests
 				Assert.Equal(0, bench.Analyzer.Frames[0][1].Runs);
 				Assert.Null(Assert.Single(rows));
 			}
-		}
-
-		/// <summary>Copies of the rows the function sinks; null where the data ended.</summary>
-		private static List<double[]> Sink(MultiChannelIvSweepSetupFunction f)
-		{
-			List<double[]> rows = new List<double[]>();
-			f.SetDataSinker(delegate (IQualifiedDouble[] row)
-			{
-				rows.Add(row == null ? null : Array.ConvertAll(row, delegate (IQualifiedDouble q) { return q.Value; }));
-				return 0;
-			});
-			return rows;
 		}
 	}
 }
