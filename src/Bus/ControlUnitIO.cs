@@ -42,11 +42,6 @@ namespace Agilent.B1500.Instrumentation.Bus
 
 		public event EventHandler ErrorOccurred;
 
-		public string Address
-		{
-			get { return address; }
-		}
-
 		public void AssertOnline()
 		{
 			lock (sync)

@@ -285,42 +285,29 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Intrinsics
 	}
 
 	/// <summary>
-	/// Reply to *TST?: 0 when every module of the frame passed.
+	/// Reply to *TST?: 0 when every module of the frame passed; the error queue tells which failed.
 	/// </summary>
 	public class TstQR
 	{
+		/// <summary>Throws FormatException unless the reply is the unit's result code.</summary>
 		public static TstQR Parse(string reply)
 		{
-			TstQR result = new TstQR();
-			result.failed = int.Parse(reply.Trim(), CultureInfo.InvariantCulture) != 0;
-			return result;
+			int.Parse(reply.Trim(), CultureInfo.InvariantCulture);
+			return new TstQR();
 		}
-
-		public bool Failed
-		{
-			get { return failed; }
-		}
-
-		private bool failed;
 	}
 
 	/// <summary>
-	/// Reply to *CAL?: 0 when every module of the frame was calibrated.
+	/// Reply to *CAL?: 0 when every module of the frame was calibrated; the error queue tells which
+	/// failed.
 	/// </summary>
 	public class CalQR
 	{
+		/// <summary>Throws FormatException unless the reply is the unit's result code.</summary>
 		public static CalQR Parse(string reply)
 		{
-			CalQR result = new CalQR();
-			result.failed = int.Parse(reply.Trim(), CultureInfo.InvariantCulture) != 0;
-			return result;
+			int.Parse(reply.Trim(), CultureInfo.InvariantCulture);
+			return new CalQR();
 		}
-
-		public bool Failed
-		{
-			get { return failed; }
-		}
-
-		private bool failed;
 	}
 }
