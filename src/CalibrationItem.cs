@@ -212,13 +212,14 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
 
         private void AbortCalibration()
         {
-            while (true)
+            // At most abortPollingCount tries, so a module that no longer answers cannot keep the
+            // run going for ever; the item then stays None.
+            for (int polling = 0; polling < abortPollingCount; polling++)
             {
                 try
                 {
-                    // This uses the default Cuio rather than this slot's frame.
-                    this.Context.Cuio.Write(new SystErrQ());
-                    SystErrQR results = SystErrQR.Parse(this.Context.Cuio.ReadCsvAsStringArray(timeout));
+                    this.Context.Cuios[frameID].Write(new SystErrQ());
+                    SystErrQR results = SystErrQR.Parse(this.Context.Cuios[frameID].ReadCsvAsStringArray(timeout));
                     // Error 0 leaves the item at None; any error marks it Fail and masks the slot.
                     this.UpdateResult((results.Code == 0) ? None : Fail); //either good (error 0) or qualified bad
                 }
@@ -249,6 +250,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
 
         private const int timeout = 50; // ms
         private const int pollingSpan = 1000; // ms
+        private const int abortPollingCount = 3;
 
         private volatile bool enabled;
         private IDescriptor target;

@@ -644,16 +644,16 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
                 }
                 catch ( TimeoutException )
                 {
-                    // A timeout is tolerated. The loop stops if any reader has reached its end. If
-                    // an error is asserted, it returns true without the final trigger error check.
-                    // Otherwise it keeps waiting.
+                    // A timeout is tolerated. The loop stops if any reader has reached its end or
+                    // an error is asserted, for the final trigger error check. Otherwise it keeps
+                    // waiting.
                     if ( monitorDataReader.DataEnded
                       || sweepDataReader.DataEnded
                       || biasDataReader.DataEnded
                     )
                         break;
                     if ( ErrorAsserted )
-                        return true;
+                        break;
                 }
                 if ( Aborting )
                 {
@@ -704,9 +704,9 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
                   + nanDataReader.DatumDscrs.Count
               ];
             SmuSecondarySweepSetup ss = sweep.Secondary.Sweep;
-            // The secondary steps stop early once an error is asserted. Each step clears the
-            // readers' end flags so that the next primary run can be read again.
-            for ( Int32 j = 0, count = ss.Count; j < count && !ErrorAsserted; j++ )
+            // The secondary steps stop early once an error is asserted or the run is aborted. Each
+            // step clears the readers' end flags so that the next primary run can be read again.
+            for ( Int32 j = 0, count = ss.Count; j < count && !ErrorAsserted && !Aborting; j++ )
             {
                 monitorDataReader.ClearDataEnded();
                 sweepDataReader.ClearDataEnded();
@@ -788,7 +788,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
                         )
                             break;
                         if ( ErrorAsserted )
-                            return true;
+                            break;
                     }
                     if ( Aborting )
                     {

@@ -585,9 +585,10 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
                 catch (Agilent.B1500.Instrumentation.Bus.ServiceInterface.TimeoutException)
                 {
                     // A timeout after any reader has reported the end of data is treated as normal
-                    // completion. Any other timeout retries unless an error has been asserted.
+                    // completion. A timeout with an error asserted also leaves the loop, for the
+                    // trigger error check and abort below. Any other timeout retries.
                     if (monitorDataReader.DataEnded || samplingDataReader.DataEnded || biasDataReader.DataEnded) { break; }
-                    if (ErrorAsserted) { return true;  }
+                    if (ErrorAsserted) { break; }
                 }
                 if (Aborting) { this.trigger.Abort(); return false; }
             }

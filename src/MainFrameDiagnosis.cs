@@ -337,26 +337,32 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
 			foreach (IControlUnitIO cuio in cuios) {
 				setDigitalInput(cuio, 2);
 			}
-			assertDigitalOutput(cuios[0], 1);
-			uint value;
-			foreach (IControlUnitIO cuio in cuios) {
-				value = readDigitalInput(cuio, 2);
-				if (value != 1) {
-					throw new TriggerAdapterDiagFailedException(1, "Arm Line Connection (Activate)");
+			try {
+				assertDigitalOutput(cuios[0], 1);
+				uint value;
+				try {
+					foreach (IControlUnitIO cuio in cuios) {
+						value = readDigitalInput(cuio, 2);
+						if (value != 1) {
+							throw new TriggerAdapterDiagFailedException(1, "Arm Line Connection (Activate)");
+						}
+					}
+				} finally {
+					resetDigitalOutput(cuios[0]);
 				}
-			}
-			resetDigitalOutput(cuios[0]);
-			foreach (IControlUnitIO cuio in cuios) {
-				value = readDigitalInput(cuio, 2);
-				if (value != 0) {
-					throw new TriggerAdapterDiagFailedException(1, "Arm Line Connection (Deactivate)");
+				foreach (IControlUnitIO cuio in cuios) {
+					value = readDigitalInput(cuio, 2);
+					if (value != 0) {
+						throw new TriggerAdapterDiagFailedException(1, "Arm Line Connection (Deactivate)");
+					}
 				}
-			}
-			// The terminals are returned to trigger input afterwards. This is reached only when
-			// both checks pass, because a failure throws first.
-			setTriggerInput(cuios[0], 1);
-			foreach (IControlUnitIO cuio in cuios) {
-				setTriggerInput(cuio, 2);
+			} finally {
+				// The terminals are returned to trigger input afterwards, also when a check
+				// fails.
+				setTriggerInput(cuios[0], 1);
+				foreach (IControlUnitIO cuio in cuios) {
+					setTriggerInput(cuio, 2);
+				}
 			}
 		}
 
@@ -380,26 +386,33 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
 							setDigitalInput(cuios[block], terminal);
 						}
 					}
-					assertDigitalOutput(cuios[index], terminal);
-					for (int block = 0; block < cuios.Count; block++) {
-						if (block != index) {
-							uint value = readDigitalInput(cuios[block], terminal);
-							if (value != 1) {
-								throw new TriggerAdapterDiagFailedException(adapterNumber, "Trigger Line Connection (Activate)");
+					try {
+						assertDigitalOutput(cuios[index], terminal);
+						try {
+							for (int block = 0; block < cuios.Count; block++) {
+								if (block != index) {
+									uint value = readDigitalInput(cuios[block], terminal);
+									if (value != 1) {
+										throw new TriggerAdapterDiagFailedException(adapterNumber, "Trigger Line Connection (Activate)");
+									}
+								}
+							}
+						} finally {
+							resetDigitalOutput(cuios[index]);
+						}
+						for (int block = 0; block < cuios.Count; block++) {
+							if (block != index) {
+								uint value = readDigitalInput(cuios[block], terminal);
+								if (value != 0) {
+									throw new TriggerAdapterDiagFailedException(adapterNumber, "Trigger Line Connection (Deactivate)");
+								}
 							}
 						}
-					}
-					resetDigitalOutput(cuios[index]);
-					for (int block = 0; block < cuios.Count; block++) {
-						if (block != index) {
-							uint value = readDigitalInput(cuios[block], terminal);
-							if (value != 0) {
-								throw new TriggerAdapterDiagFailedException(adapterNumber, "Trigger Line Connection (Deactivate)");
-							}
+					} finally {
+						// Every unit's terminal goes back to trigger input, also when a check fails.
+						foreach (IControlUnitIO cuio in cuios) {
+							setTriggerInput(cuio, terminal);
 						}
-					}
-					foreach (IControlUnitIO cuio in cuios) {
-						setTriggerInput(cuio, terminal);
 					}
 				}
 			}

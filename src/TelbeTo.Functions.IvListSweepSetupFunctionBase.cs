@@ -620,8 +620,8 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
 
 			SmuSecondaryListSweepSetup target = this.sweep.Secondary.Sweep;
 			// Each secondary step runs a full primary sweep. The loop stops before the next step
-			// once an error is asserted.
-			for (int step = 0, stepCount = target.Count; step < stepCount && !this.ErrorAsserted; step++)
+			// once an error is asserted or the run is aborted.
+			for (int step = 0, stepCount = target.Count; step < stepCount && !this.ErrorAsserted && !this.Aborting; step++)
 			{
 				// Reset read() on data readers.
 				this.monitorDataReader.ClearDataEnded ();

@@ -205,8 +205,9 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
 			#region catch-block(s)
 			catch (TimeoutException)
 			{
-				// This loop has no abort check and runs until the error query stops timing out.
-				for(;;) 
+				// The error query is tried at most abortPollingCount times, so a module that no
+				// longer answers cannot keep the run and the frame's lock for ever.
+				for(int polling = 0; polling < abortPollingCount; polling++)
 				{
 					try
 					{
@@ -256,6 +257,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
 
 		private const int timeout = 50;
 		private const int pollingSpan = 1000;
+		private const int abortPollingCount = 3;
 
 		private volatile bool enabled;
 		private IDescriptor target;

@@ -647,7 +647,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
                 catch (TimeoutException)
                 {
                     // A timeout after any reader has ended counts as normal completion. A timeout
-                    // with an error asserted leaves the loop and still returns true. Any other
+                    // with an error asserted leaves the loop for the trigger error check. Any other
                     // timeout retries the read.
                     if (this.monitorDataReader.DataEnded || this.sweepDataReader.DataEnded || this.biasDataReader.DataEnded)
                     {
@@ -656,7 +656,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
 
                     if (this.ErrorAsserted)
                     {
-                        goto ErrorException;
+                        goto EndFeed;
                     }
                 }
                 // On abort the trigger is stopped here and false is returned, skipping the
@@ -693,8 +693,6 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
                 this.sweep.ThrowOnError();
             }
             return true;
-        ErrorException:
-            return true;
         }
 
 
@@ -707,7 +705,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
         private  bool StepAndFeed()
         {
             // Uses the same buffer layout and read loop as Feed, repeated once per secondary step.
-            // The loop stops early once an error is asserted.
+            // The loop stops early once an error is asserted or the run is aborted.
             int start;
             /* Start offset to be stored the next data element */
             start = 0;
@@ -726,7 +724,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
             var iSecondaryStepSetup = this.sweep.Secondary.Sweep;
             int sampleCount;
 
-            for( int i=0,N=iSecondaryStepSetup.Count; i<N && !ErrorAsserted; ++i)
+            for( int i=0,N=iSecondaryStepSetup.Count; i<N && !ErrorAsserted && !Aborting; ++i)
             {
                 
                 // End flags are cleared for each step. Otherwise data that ended in one step would
@@ -820,7 +818,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
                         
                         if (this.ErrorAsserted)
                         {
-                            goto ErrorException;
+                            goto EndFeed;
                         }
                     }
                     // Leaving the while loop only happens on abort. The trigger is then stopped
@@ -832,8 +830,8 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
                 this.trigger.Abort();
                 return false;
 
-            // After each step completes normally, the trigger is checked and aborted, and the port
-            // is waited on, before the next step.
+            // After each step ends, or an error is asserted, the trigger is checked and aborted,
+            // and the port is waited on, before the next step.
             EndFeed:
                 try
                 {
@@ -857,8 +855,6 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
                 }
             }
             return true;
-        ErrorException:
-                return true;
         }
         #endregion
 

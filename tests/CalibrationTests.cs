@@ -50,14 +50,30 @@ namespace TelbeTo.Tests
 			using (Bench bench = new Bench(Options(new int[0])))
 			using (Calibration calibration = new Calibration(bench.Context))
 			{
-				calibration.Automation.Interval = TimeSpan.FromMilliseconds(300);
+				calibration.Automation.Interval = TimeSpan.FromSeconds(1);
 				calibration.Automation.Enabled = true;
 				WaitForEnd(calibration);
 				Assert.Equal(CalibrationItem.Pass, Item(calibration, 2).Result);
 
 				Assert.True(calibration.Automation.Suspend());
 				calibration.StateChanged.Reset();
-				Assert.False(calibration.StateChanged.WaitOne(700));
+				Assert.False(calibration.StateChanged.WaitOne(1500));
+			}
+		}
+
+		[Fact]
+		public void AbortEndsTheRunWhileTheModuleDoesNotAnswer()
+		{
+			AnalyzerOptions options = Options(new int[0]);
+			options.TestMilliseconds = 20000;
+			using (Bench bench = new Bench(options))
+			using (Calibration calibration = new Calibration(bench.Context))
+			{
+				Assert.True(calibration.Calibrate());
+				while (!bench.Analyzer.Frames[0].Log.Contains("*CAL?")) Thread.Sleep(10);
+				calibration.Abort();
+				WaitForEnd(calibration);
+				Assert.Equal(CalibrationItem.None, Item(calibration, 0).Result);
 			}
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Details;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
@@ -56,6 +57,24 @@ namespace TelbeTo.Tests
 				SetupException e = Assert.ThrowsAny<SetupException>(() => f.Invoke());
 				Assert.IsType(current ? typeof(SmuIPulseWidthOutOfRangeException) : typeof(SmuVPulseWidthOutOfRangeException), e);
 				Assert.Equal(0, bench.Analyzer.Frames[0][1].Runs);
+			}
+		}
+
+		[Fact]
+		public void AbortStopsTheSecondarySteps()
+		{
+			using (Bench bench = Bench.Start(1, "1:MPSMU,2:MPSMU"))
+			{
+				IvListSweepSetupFunction f = new IvListSweepSetupFunction(bench.Context);
+				SetList(f.Sweep.Primary.Sequence[0], new double[] { 0, 1 });
+				f.Sweep.Secondary.Effective = SecondaryIvListSweepSetup.SetupSwitch.V;
+				f.Sweep.Secondary.Sweep.Sources.Depth = 3;
+				f.Timing.Step.Value = 0.5;
+				Thread abort = Bench.AbortAfterFirstRow(f);   // while the second point is awaited
+
+				f.Invoke();
+				abort.Join();
+				Assert.Equal(1, bench.Analyzer.Frames[0][1].Runs);
 			}
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Functions;
@@ -57,6 +58,23 @@ namespace TelbeTo.Tests
 				Assert.Null(rows[33]);
 				Assert.Equal(1.0, rows[32][0], 12);
 				Assert.Equal(3, f.Var2Count);
+			}
+		}
+
+		[Fact]
+		public void AbortStopsTheSecondarySteps()
+		{
+			using (Bench bench = Bench.Start(1, "1:MPSMU,2:MPSMU"))
+			{
+				IvSweepSetupFunction f = new IvSweepSetupFunction(bench.Context);
+				f.Sweep.Secondary.Effective = SecondaryIvSweepSetup.SetupSwitch.V;
+				f.Sweep.Secondary.Sweep.Count = 3;
+				f.Timing.Step.Value = 0.5;
+				Thread abort = Bench.AbortAfterFirstRow(f);   // while the second point is awaited
+
+				f.Invoke();
+				abort.Join();
+				Assert.Equal(1, bench.Analyzer.Frames[0][1].Runs);
 			}
 		}
 

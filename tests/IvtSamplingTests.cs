@@ -65,6 +65,20 @@ namespace TelbeTo.Tests
 			}
 		}
 
+		[Fact]
+		public void ErrorSeenAtAReadTimeoutAbortsTheTrigger()
+		{
+			using (Bench bench = Bench.Start(1, "1:MPSMU,2:MPSMU"))
+			{
+				IvtSamplingSetupFunction f = Sampling(bench, 2, "Index", "I1");
+				f.Sampling.Interval.Value = 4;   // the second sample comes after the read has timed out
+				f.SetDataSinker(bench.RaiseError);
+
+				Assert.Throws<GenericSetupException>(() => f.Invoke());
+				Assert.Contains(":ABOR (@1)", bench.Analyzer.Frames[0].Log);
+			}
+		}
+
 		/// <summary>SMU1 biased at 1 V, count samples, the named data selected.</summary>
 		private static IvtSamplingSetupFunction Sampling(Bench bench, int count, params string[] names)
 		{

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.Spa.Primitives;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Functions;
@@ -37,6 +38,24 @@ namespace TelbeTo.Tests
 				DatumDescriptorSet data = f.GetData();
 				Assert.Equal("V2", data[2].Name);
 				Assert.Equal("I2", data[3].Name);
+			}
+		}
+
+		[Fact]
+		public void AbortStopsTheSecondarySteps()
+		{
+			using (Bench bench = Bench.Start(1, "1:MPSMU,2:MPSMU"))
+			{
+				MultiChannelIvSweepSetupFunction f = new MultiChannelIvSweepSetupFunction(bench.Context);
+				f.Sweep.Primary.SampleCount = 2;
+				f.Sweep.Secondary.Effective = SecondaryIvSweepSetup.SetupSwitch.V;
+				f.Sweep.Secondary.Sweep.Count = 3;
+				f.Timing.Step.Value = 0.5;
+				Thread abort = Bench.AbortAfterFirstRow(f);   // while the second point is awaited
+
+				f.Invoke();
+				abort.Join();
+				Assert.Equal(1, bench.Analyzer.Frames[0][1].Runs);
 			}
 		}
 

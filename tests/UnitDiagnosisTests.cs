@@ -57,6 +57,22 @@ namespace TelbeTo.Tests
 			}
 		}
 
+		[Fact]
+		public void AbortEndsTheRunWhileTheModuleDoesNotAnswer()
+		{
+			AnalyzerOptions options = Options(new int[0]);
+			options.TestMilliseconds = 20000;
+			using (Bench bench = new Bench(options))
+			using (UnitDiagnosis diagnosis = new UnitDiagnosis(bench.Context))
+			{
+				Assert.True(diagnosis.Diagnose());
+				while (!bench.Analyzer.Frames[0].Log.Contains("*TST?")) Thread.Sleep(10);
+				diagnosis.Abort();
+				WaitForEnd(diagnosis);
+				Assert.Equal(UnitDiagnosisItem.None, ((UnitDiagnosisItem)diagnosis[0]).Result);
+			}
+		}
+
 		private static AnalyzerOptions Options(int[] failTestSlots)
 		{
 			AnalyzerOptions options = new AnalyzerOptions();
