@@ -27,7 +27,6 @@ namespace Agilent.B1500.ObjectModels
 		public SmuDescriptor Unit
 		{
 			get { return unit; }
-			set { unit = value; }
 		}
 
 		public SetupSwitch Effective

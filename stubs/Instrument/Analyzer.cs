@@ -81,7 +81,7 @@ namespace Instrument
         internal readonly AnalyzerOptions Options;
         private readonly Frame[] frames;
         private string[] addresses = new string[0];
-        private int cutLine;
+        private readonly int cutLine;
 
         public Analyzer(AnalyzerOptions options)
         {
@@ -128,19 +128,13 @@ namespace Instrument
             foreach (Frame frame in frames) frame.Disconnect();
         }
 
-        public void Cut(int line)
-        {
-            CheckLine(line);
-            ChangeLines(delegate () { cutLine = line; });
-        }
-
         private static void CheckLine(int line)
         {
             if (line != 0 && line != 1 && (line < 3 || line > 10)) throw new ArgumentOutOfRangeException("line");
         }
 
         /// <summary>
-        /// Applies a change to terminal functions, outputs or the cut line; every frame on which a TINP terminal
+        /// Applies a change to terminal functions or outputs; every frame on which a TINP terminal
         /// then sees a rising edge starts its waiting runs.
         /// </summary>
         internal void ChangeLines(Action change)

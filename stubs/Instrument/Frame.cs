@@ -27,7 +27,6 @@ namespace Instrument
         private readonly Queue<string> errors = new Queue<string>();
         private uint data;
         private double waitOffset;
-        private bool highVoltageLamp;
         private bool online = true;
         private long origin = Stopwatch.GetTimestamp();
         private TcpListener listener;
@@ -41,8 +40,6 @@ namespace Instrument
             for (int t = 1; t <= 10; t++) functions[t] = "TINP";
         }
 
-        public int Index { get { return index; } }
-
         public SimChannel this[int slot]
         {
             get { return slot >= 1 && slot <= 10 ? channels[slot] : null; }
@@ -54,11 +51,7 @@ namespace Instrument
             lock (sync) return functions[terminal];
         }
 
-        public bool HighVoltageLamp { get { lock (sync) return highVoltageLamp; } }
-
         public List<string> Log { get { lock (sync) return new List<string>(log); } }
-
-        public bool Online { get { lock (sync) return online; } }
 
         public void Disconnect()
         {
@@ -180,11 +173,8 @@ namespace Instrument
                 {
                     if (line.Trim().Length == 0) continue;
                     lock (sync) log.Add(line);
-                    foreach (string command in line.Split(';'))
-                    {
-                        string reply = Handle(command);
-                        if (reply != null) writer.Write(reply + "\n");
-                    }
+                    string reply = Handle(line);
+                    if (reply != null) writer.Write(reply + "\n");
                 }
             }
             catch (IOException)
@@ -280,25 +270,14 @@ namespace Instrument
                 case "*CLS":
                     errors.Clear();
                     return null;
-                case "*RST":
-                    for (int n = 1; n <= 10; n++) if (channels[n] != null) channels[n].Reset(now);
-                    analyzer.ChangeLines(delegate ()
-                    {
-                        for (int t = 1; t <= 10; t++) functions[t] = "TINP";
-                        data = 0;
-                    });
-                    waitOffset = 0;
-                    return null;
                 case "*STB?":
                     return errors.Count > 0 ? "4" : "0";
                 case "*OPC?":
                     return "1";
-                case "*OPC":
-                    return null;
                 case "SYST:ERR?":
                     return errors.Count > 0 ? errors.Dequeue() : "0,\"No error\"";
                 case "SYST:HVL":
-                    highVoltageLamp = OnOff(One(values));
+                    OnOff(One(values));
                     return null;
                 case "SYST:WAIT:OFFS":
                     waitOffset = AtLeast(One(values), 0);
@@ -318,21 +297,12 @@ namespace Instrument
                 case "SOUR:FUNC:MODE":
                     Each(list, delegate (SimChannel c) { c.mode = Word(One(values), "VOLT", "CURR"); });
                     return null;
-                case "SOUR:FUNC:MODE?":
-                    ch = QueryChannel(list);
-                    return ch == null ? null : ch.mode;
                 case "SOUR:VOLT":
                     Each(list, delegate (SimChannel c) { c.voltLevel = Limit(One(values), c.VoltageLimit); });
                     return null;
                 case "SOUR:CURR":
                     Each(list, delegate (SimChannel c) { c.currLevel = Limit(One(values), c.CurrentLimit); });
                     return null;
-                case "SOUR:VOLT?":
-                    ch = QueryChannel(list);
-                    return ch == null ? null : SimChannel.Format(ch.voltLevel);
-                case "SOUR:CURR?":
-                    ch = QueryChannel(list);
-                    return ch == null ? null : SimChannel.Format(ch.currLevel);
                 case "SENS:CURR:PROT":
                     Each(list, delegate (SimChannel c) { c.currCompliance = Math.Abs(Limit(One(values), c.CurrentLimit)); });
                     return null;
@@ -342,9 +312,6 @@ namespace Instrument
                 case "OUTP":
                     Each(list, delegate (SimChannel c) { c.output = OnOff(One(values)); });
                     return null;
-                case "OUTP?":
-                    ch = QueryChannel(list);
-                    return ch == null ? null : (ch.output ? "1" : "0");
                 case "SOUR:VOLT:MODE":
                 case "SOUR:CURR:MODE":
                     Each(list, delegate (SimChannel c) { c.sourceMode = Word(One(values), "FIX", "SWE", "LIST"); });
@@ -380,7 +347,7 @@ namespace Instrument
                     Each(list, delegate (SimChannel c) { c.pulseWidth = AtLeast(One(values), 0); });
                     return null;
                 case "SOUR:PULS:DEL":
-                    Each(list, delegate (SimChannel c) { c.pulseDelay = AtLeast(One(values), 0); });
+                    Each(list, delegate (SimChannel c) { AtLeast(One(values), 0); });
                     return null;
                 case "TRIG:COUN":
                     Each(list, delegate (SimChannel c) { c.count = Integer(One(values), 1); });
@@ -389,10 +356,10 @@ namespace Instrument
                     Each(list, delegate (SimChannel c) { c.period = AtLeast(One(values), 0.0001); });
                     return null;
                 case "ARM:TRAN:SOUR":
-                    Each(list, delegate (SimChannel c) { c.tranArmInternal = Word(One(values), null) == "AINT"; });
+                    Each(list, delegate (SimChannel c) { c.tranArmInternal = Word(One(values), "AINT") == "AINT"; });
                     return null;
                 case "ARM:ACQ:SOUR":
-                    Each(list, delegate (SimChannel c) { c.acqArmInternal = Word(One(values), null) == "AINT"; });
+                    Each(list, delegate (SimChannel c) { c.acqArmInternal = Word(One(values), "AINT") == "AINT"; });
                     return null;
                 case "SOUR:TOUT:STAT":
                     Each(list, delegate (SimChannel c) { c.sourceTriggerOutput = OnOff(One(values)); });
@@ -401,10 +368,10 @@ namespace Instrument
                     Each(list, delegate (SimChannel c) { c.senseTriggerOutput = OnOff(One(values)); });
                     return null;
                 case "SENS:CURR:RANG":
-                    Each(list, delegate (SimChannel c) { c.currRange = Math.Abs(Limit(One(values), c.CurrentLimit)); if (c.currRange == 0) throw new BadValue(); });
+                    Each(list, delegate (SimChannel c) { if (Limit(One(values), c.CurrentLimit) == 0) throw new BadValue(); });
                     return null;
                 case "SENS:CURR:APER":
-                    Each(list, delegate (SimChannel c) { c.aperture = AtLeast(One(values), double.Epsilon); });
+                    Each(list, delegate (SimChannel c) { AtLeast(One(values), double.Epsilon); });
                     return null;
                 case "INIT":
                     if (values == null || values.Count != 0) throw new BadValue();
@@ -487,7 +454,7 @@ namespace Instrument
         {
         }
 
-        /// <summary>"v1,v2,(@n,m:k)" -> values and channels (null when there is no channel list).</summary>
+        /// <summary>"v1,v2,(@n,m)" -> values and channels (null when there is no channel list).</summary>
         private static void SplitArguments(string args, out List<string> values, out List<int> list)
         {
             values = new List<string>();
@@ -499,15 +466,7 @@ namespace Instrument
                 int close = args.IndexOf(')', at);
                 if (close < 0 || args.Substring(close + 1).Trim().Length != 0) throw new BadValue();
                 list = new List<int>();
-                foreach (string item in args.Substring(at + 2, close - at - 2).Split(','))
-                {
-                    string[] range = item.Split(':');
-                    if (range.Length > 2) throw new BadValue();
-                    int first = Integer(range[0], 0);
-                    int last = range.Length == 2 ? Integer(range[1], first) : first;
-                    if (last - first > 100) throw new BadValue();
-                    for (int n = first; n <= last; n++) list.Add(n);
-                }
+                foreach (string item in args.Substring(at + 2, close - at - 2).Split(',')) list.Add(Integer(item, 0));
                 head = args.Substring(0, at).Trim();
                 if (head.EndsWith(",")) head = head.Substring(0, head.Length - 1);
                 else if (head.Length != 0) throw new BadValue();
@@ -559,16 +518,10 @@ namespace Instrument
             return result;
         }
 
-        /// <summary>The word in upper case; one of allowed (any identifier when allowed is null).</summary>
+        /// <summary>The word in upper case; one of allowed.</summary>
         private static string Word(string text, params string[] allowed)
         {
             string word = text.Trim().ToUpperInvariant();
-            if (allowed == null)
-            {
-                if (word.Length == 0) throw new BadValue();
-                foreach (char c in word) if (!char.IsLetterOrDigit(c)) throw new BadValue();
-                return word;
-            }
             foreach (string a in allowed) if (a == word) return word;
             throw new BadValue();
         }

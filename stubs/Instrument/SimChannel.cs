@@ -27,7 +27,7 @@ namespace Instrument
         internal double voltStart, voltStop, currStart, currStop;
         internal int voltPoints, currPoints;
         internal double[] voltList, currList;
-        internal double pulseWidth, pulseDelay, aperture, currRange, period;
+        internal double pulseWidth, period;
         internal int count;
         internal bool tranArmInternal, acqArmInternal, sourceTriggerOutput, senseTriggerOutput;
         private string startedBy = "";
@@ -43,7 +43,7 @@ namespace Instrument
             bool high = model == "HPSMU";
             this.VoltageLimit = high ? 200.0 : 100.0;
             this.CurrentLimit = high ? 1.0 : 0.1;
-            Reset(0);
+            Reset();
         }
 
         public int Number { get { return number; } }
@@ -51,9 +51,7 @@ namespace Instrument
         public bool Output { get { lock (sync) return output; } }
         public string Mode { get { lock (sync) return mode; } }
         public double Level { get { lock (sync) { Settle(Stopwatch.GetTimestamp()); return mode == "VOLT" ? voltLevel : currLevel; } } }
-        public double Compliance { get { lock (sync) return mode == "VOLT" ? currCompliance : voltCompliance; } }
         public string SourceMode { get { lock (sync) return sourceMode; } }
-        public string Shape { get { lock (sync) return shape; } }
         public bool TranArmInternal { get { lock (sync) return tranArmInternal; } }
         public bool AcqArmInternal { get { lock (sync) return acqArmInternal; } }
         public bool SourceTriggerOutput { get { lock (sync) return sourceTriggerOutput; } }
@@ -61,8 +59,8 @@ namespace Instrument
         public string StartedBy { get { lock (sync) return startedBy; } }
         public int Runs { get { lock (sync) return runs; } }
 
-        /// <summary>Start state (also *RST); a run in progress is aborted, StartedBy and Runs are kept.</summary>
-        internal void Reset(long now)
+        /// <summary>Start state.</summary>
+        private void Reset()
         {
             output = false;
             mode = "VOLT";
@@ -76,14 +74,10 @@ namespace Instrument
             voltList = new double[0];
             currList = new double[0];
             pulseWidth = 0.0001;
-            pulseDelay = 0;
-            aperture = 0.0001;
-            currRange = CurrentLimit;
             period = 0.001;
             count = 1;
             tranArmInternal = acqArmInternal = false;
             sourceTriggerOutput = senseTriggerOutput = true;
-            Abort(now);
         }
 
         /// <summary>:INIT: a new run with the present settings, waiting until Begin; the output goes on. The frame's

@@ -33,7 +33,7 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
 	}
 
 	/// <summary>
-	/// The pulse width lies outside the range from Min to Max seconds that the pulsed outputs allow.
+	/// The pulse width lies outside the range from its least width to Max seconds that the pulsed outputs allow.
 	/// </summary>
 	public class SmuPulseWidthOutOfRangeException : SetupException
 	{
@@ -44,13 +44,7 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
 		protected SmuPulseWidthOutOfRangeException(string pulse, double min, double max)
 			: base(pulse + " width must lie from " + min + " s to " + max + " s")
 		{
-			this.min = min;
 			this.max = max;
-		}
-
-		public double Min
-		{
-			get { return min; }
 		}
 
 		public double Max
@@ -58,12 +52,11 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
 			get { return max; }
 		}
 
-		private double min;
 		private double max;
 	}
 
 	/// <summary>
-	/// The width of a voltage pulse lies outside the range from Min to Max seconds.
+	/// The width of a voltage pulse lies outside the range from its least width to Max seconds.
 	/// </summary>
 	public class SmuVPulseWidthOutOfRangeException : SmuPulseWidthOutOfRangeException
 	{
@@ -73,7 +66,7 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives
 	}
 
 	/// <summary>
-	/// The width of a current pulse lies outside the range from Min to Max seconds.
+	/// The width of a current pulse lies outside the range from its least width to Max seconds.
 	/// </summary>
 	public class SmuIPulseWidthOutOfRangeException : SmuPulseWidthOutOfRangeException
 	{

@@ -9,14 +9,14 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
 	/// The automatic calibration: while enabled, a timer calls back at every interval, and the
 	/// owner of the callback then runs Calibrate on its own thread.
 	/// </summary>
-	public class RegularCalibration : Setup, Spa.Functions.IRegularCalibration, Spa.Functions.ServiceInterface.IRegularCalibration, IDisposable
+	public class RegularCalibration : Spa.Functions.IRegularCalibration, Spa.Functions.ServiceInterface.IRegularCalibration, IDisposable
 	{
 		/// <summary>Called at every interval while the automation is enabled.</summary>
 		public delegate void Callback(RegularCalibration sender);
 
 		public RegularCalibration(ISetupContext context, Callback callback, CalibrationItem[] items)
-			: base(context)
 		{
+			if (context == null) throw new ArgumentNullException("context");
 			if (callback == null) throw new ArgumentNullException("callback");
 			if (items == null) throw new ArgumentNullException("items");
 			this.callback = callback;
@@ -56,11 +56,6 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
 					Schedule();
 				}
 			}
-		}
-
-		public override void SetUp()
-		{
-			this.Calibrate();
 		}
 
 		/// <summary>

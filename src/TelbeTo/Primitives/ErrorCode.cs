@@ -10,11 +10,6 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 			this.code = code;
 		}
 
-		public int Code
-		{
-			get { return code; }
-		}
-
 		private int code;
 	}
 }

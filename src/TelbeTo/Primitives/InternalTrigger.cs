@@ -29,8 +29,12 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 			foreach (Channel channel in channels)
 			{
 				IControlUnitIO cuio = context.Cuios[channel.FrameIndex];
-				cuio.Write(new ChannelCommand(":ARM:TRAN:SOUR", "AINT", channel));
-				cuio.Write(new ChannelCommand(":ARM:ACQ:SOUR", "AINT", channel));
+				ArmTranSourAint tran = new ArmTranSourAint();
+				tran.Channel = channel;
+				cuio.Write(tran);
+				ArmAcqSourAint acq = new ArmAcqSourAint();
+				acq.Channel = channel;
+				cuio.Write(acq);
 				cuio.Write(new ChannelCommand(":TRIG:TIM", ScpiCommand.Format(period), channel));
 			}
 		}

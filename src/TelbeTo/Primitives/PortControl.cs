@@ -13,11 +13,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives
 
 		public void Idle()
 		{
-			foreach (ChannelUnitPort port in context.Configuration.Ports)
-			{
-				port.Idle(context.Cuios[port.Channel.FrameIndex]);
-			}
-			context.Cuios.FlushAllQueues();
+			new MultiChannelPortSetup(context).Stabilize();
 		}
 
 		private ISetupContext context;
