@@ -678,7 +678,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
             // When the post-sweep output is the start value, the primary source is set up again
             // after completion so that it returns to its start.
             if ( sweep.Primary.PostOutput
-                .Equals((PostSweepOutput)PostSweepOutput.StartValue)
+                .Equals(PostSweepOutput.StartValue)
             )
             {
                 sweep.Primary.SetUp();
@@ -810,7 +810,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
                 }
                 port.WaitForCompletion();
                 if ( sweep.Primary.PostOutput
-                    .Equals((PostSweepOutput)PostSweepOutput.StartValue)
+                    .Equals(PostSweepOutput.StartValue)
                 )
                 {
                     sweep.Primary.SetUp();
