@@ -374,7 +374,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
         private void applyMainTrigger(ChannelCollection bias, ChannelCollection monitor)
         {            
             // Four slots means a FrameIndex of 4 or more would throw IndexOutOfRangeException.
-            bool[] isSmuContained = new bool[4];
+            bool[] isSmuContained = new bool[ModuleSlot.MaxFrames];
             
             for ( int i = 0; i < isSmuContained.Length; i++ ) {
                 isSmuContained[i] = false;
@@ -399,7 +399,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
                     
                     {
                         int i;
-                        for (i = 0; i < 4; i++)
+                        for (i = 0; i < ModuleSlot.MaxFrames; i++)
                         {
                             // Frames beyond the connected Cuios count are skipped, so fewer than
                             // four frames is allowed.
