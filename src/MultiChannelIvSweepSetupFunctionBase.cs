@@ -468,7 +468,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
         {
             if (Aborting)
             {
-                TimeSpan period = TimeSpan.FromMilliseconds(100);
+                TimeSpan period = TimeSpan.FromMilliseconds(waitingErrorTimeout);
                 TimeSpan d = TimeSpan.FromMilliseconds(1);
                 TimeSpan elapse = TimeSpan.Zero;
                 while (elapse <= period)
