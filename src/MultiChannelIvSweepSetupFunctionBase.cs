@@ -12,7 +12,7 @@ using Agilent.B1500.Instrumentation.Models.Spa.Functions;
 using Agilent.B1500.Instrumentation.Models.Spa.Intrinsics;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Primitives;
 using Agilent.B1500.Instrumentation.Models.TelbeTo.Intrinsics;
-using IInterface=Agilent.B1500.Instrumentation.Models.Spa.Functions.ServiceInterface.IMultiChannelIvSweepSetupFunction;
+using Agilent.B1500.Instrumentation.Models.Spa.Functions.ServiceInterface;
 using TimeoutException=Agilent.B1500.Instrumentation.Bus.ServiceInterface.TimeoutException;
 
 
@@ -22,7 +22,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
     ///   Provides a template setup function to conduct multi-channel I/V sweep measurement.
     /// </summary>
     public abstract class MultiChannelIvSweepSetupFunctionBase
-      : MeasurementFunction, IInterface
+      : MeasurementFunction, IMultiChannelIvSweepSetupFunction
     {
         /// <summary>
         ///   Instantiates a new instance. Preset setups are retained by default.
@@ -110,7 +110,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
         /// <summary>
         ///   Gets an interface to globally used setup, such as channel definition.
         /// </summary>
-        IMultiChannelPortSetup IInterface.Port { get { return this.port; } }
+        IMultiChannelPortSetup IMultiChannelIvSweepSetupFunction.Port { get { return this.port; } }
 
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
         /// <summary>
         ///   Gets an interface to sweep setup.
         /// </summary>
-        IMultiChannelIvSweepSourceSetup IInterface.Sweep { get { return this.sweep; } }
+        IMultiChannelIvSweepSourceSetup IMultiChannelIvSweepSetupFunction.Sweep { get { return this.sweep; } }
 
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
         /// <summary>
         ///   Gets an interface to bias source setup of this function.
         /// </summary>
-        IMultiChannelBiasSetup IInterface.Bias { get { return this.bias; } }
+        IMultiChannelBiasSetup IMultiChannelIvSweepSetupFunction.Bias { get { return this.bias; } }
 
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
         /// <summary>
         ///   Gets an interface to pulse setup of this function.
         /// </summary>
-        IMultiChannelIvPulseSetup IInterface.Pulse { get { return this.pulse; } }
+        IMultiChannelIvPulseSetup IMultiChannelIvSweepSetupFunction.Pulse { get { return this.pulse; } }
 
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
         /// <summary>
         ///   Gets an interface to monitor setup of this function.
         /// </summary>
-        IMultiChannelIvSweepMonitorSetup IInterface.Monitor { get { return this.monitor; } }
+        IMultiChannelIvSweepMonitorSetup IMultiChannelIvSweepSetupFunction.Monitor { get { return this.monitor; } }
 
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
         /// <summary>
         ///   Gets an interface to timing setup of this fucntion.
         /// </summary>
-        IIvSweepTimingSetup IInterface.Timing { get { return this.timing; } }
+        IIvSweepTimingSetup IMultiChannelIvSweepSetupFunction.Timing { get { return this.timing; } }
 
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
         /// <summary>
         ///   Gets an interface to ADC setup of this fucntion.
         /// </summary>
-        IAdcSetup IInterface.Adc { get { return this.adc; } }
+        IAdcSetup IMultiChannelIvSweepSetupFunction.Adc { get { return this.adc; } }
 
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
         /// <summary>
         ///   Gets an interface to wait time setup of this function.
         /// </summary>
-        IWaitTimeSetup IInterface.Wait { get { return this.wait; } }
+        IWaitTimeSetup IMultiChannelIvSweepSetupFunction.Wait { get { return this.wait; } }
 
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
         /// <summary>
         ///   Gets an interface to SPGU setup of this function.
         /// </summary>
-        IMultiChannelSpguSetup IInterface.Spgu { get { return this.spgu; } }
+        IMultiChannelSpguSetup IMultiChannelIvSweepSetupFunction.Spgu { get { return this.spgu; } }
 
         /// <summary>
         ///   Gets an object holding SPGU setup of this function.
@@ -201,7 +201,7 @@ namespace Agilent.B1500.Instrumentation.Models.TelbeTo.Functions
         /// <summary>
         ///   Gets a selector setup.
         /// </summary>
-        ISelectorSemiconductorRelaySetup IInterface.SelectorRelay
+        ISelectorSemiconductorRelaySetup IMultiChannelIvSweepSetupFunction.SelectorRelay
         { get { return this.selectorRelay; } }
 
 
